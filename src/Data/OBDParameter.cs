@@ -309,9 +309,9 @@ namespace VALNEBEX.Data
 
             String str1 = Pattern;
 
-            // param[1] is parsed as hex only for this threshold test. Example: "0A" is 10, below
-            // 20, so {1} becomes 10000.
-            double iVal = Convert.ToInt32(param[1], 16);
+            // param[1] is the speed in km/h, as the formula takes it. Example: "15" is below 20,
+            // so {1} becomes 10000.
+            double iVal = Convert.ToDouble(param[1]);
 
             if (iVal < 20)
             {
