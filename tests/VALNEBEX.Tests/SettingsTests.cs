@@ -13,9 +13,10 @@ namespace VALNEBEX.Tests
 
         public SettingsTests()
         {
-            // ApplicationData on Linux is XDG_CONFIG_HOME; the settings folder is made beside it.
+            // ApplicationData on Linux is XDG_CONFIG_HOME, used only when it exists; the settings
+            // folder is made beside it.
             tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(tempDir);
+            Directory.CreateDirectory(Path.Combine(tempDir, "config"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(tempDir, "config"));
         }
 
