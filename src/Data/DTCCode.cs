@@ -308,12 +308,7 @@ namespace VALNEBEX.Data
 
             set
             {
-                // Only the first non-null value is kept and later assignments are ignored, but a
-                // change notification is still raised.
-                if (_description == null)
-                {
-                    _description = value;
-                }
+                _description = value;
                 OnPropertyChanged("Description");
             }
         }
@@ -393,7 +388,6 @@ namespace VALNEBEX.Data
             techNotes = DictHelper.GetDTCString(this, "techNotes", mark);
             whenCodeDetected = DictHelper.GetDTCString(this, "whenCodeDetected", mark);
             possibleSymptoms = DictHelper.GetDTCString(this, "possibleSymptoms", mark);
-            // Description keeps its first non-null value, so a second Refresh does not replace it.
             Description = DictHelper.GetDTCString(this, "Description", mark);
         }
     }

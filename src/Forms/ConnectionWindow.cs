@@ -1,3 +1,4 @@
+using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
 using VALNEBEX.Common;
@@ -17,6 +18,7 @@ namespace VALNEBEX.Forms
             InitializeComponent();
 
             InitBinding();
+            cbCOMList.ItemsSource = SerialPort.GetPortNames();
 
             // Keeps the newest status text in view as text is appended.
             tbStatus.TextChanged += new TextChangedEventHandler(tbStatus_TextChanged);
@@ -41,7 +43,8 @@ namespace VALNEBEX.Forms
 
         private void butConnect_Click(object sender, RoutedEventArgs e)
         {
-
+            if (cbCOMList.SelectedItem != null)
+                engine.Connect((string)cbCOMList.SelectedItem);
         }
 
         private void butDisconnect_Click(object sender, RoutedEventArgs e)
