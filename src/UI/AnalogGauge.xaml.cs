@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
+using System.Globalization;
 using VALNEBEX.Data;
 using VALNEBEX.Common;
 using VALNEBEX.Forms;
@@ -300,7 +301,7 @@ namespace VALNEBEX.UI
             // then raise it to MinValue.
             try
             {
-                newVal = Convert.ToDouble(parameter.Value.Replace(".", ","));
+                newVal = Convert.ToDouble(parameter.Value.Replace(",", "."), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
