@@ -116,7 +116,13 @@ namespace VALNEBEX.Data
                 zipStream.Write(BitConverter.GetBytes(c), 0, sizeof(char));
 
             //Compress file content
-            byte[] bytes = File.ReadAllBytes(Path.Combine(sDir, sRelativePath));
+            // FileShare.ReadWrite, so the adapter log that ComPort still holds open can be read.
+            byte[] bytes;
+            using (FileStream file = new FileStream(Path.Combine(sDir, sRelativePath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                bytes = new byte[file.Length];
+                file.ReadExactly(bytes);
+            }
             zipStream.WriteByte((byte)'\r');
             zipStream.WriteByte((byte)'\n');
             zipStream.Write(BitConverter.GetBytes(bytes.Length), 0, sizeof(int));
