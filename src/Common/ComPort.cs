@@ -75,6 +75,9 @@ namespace VALNEBEX.Common
 
             Byte[] bit;
 
+            // A reply that came after an earlier timeout is dropped, so it is not read as this one.
+            serialPort.DiscardInBuffer();
+
             // Wyślij właściwą komendę.
             bit = Encoding.ASCII.GetBytes(cmd + "\r");
             serialPort.Write(bit, 0, bit.Length);
