@@ -93,7 +93,7 @@ namespace VALNEBEX.Forms
 				
 				// Sender and recipient are the same mailbox. The user's e-mail address appears
 				// only in the body.
-				MailMessage mailMsg = new MailMessage("log@diagnostics.example", "log@diagnostics.example", subject, body);
+				using MailMessage mailMsg = new MailMessage("log@diagnostics.example", "log@diagnostics.example", subject, body);
 				mailMsg.BodyEncoding = Encoding.UTF8;
 				mailMsg.Attachments.Add(new Attachment(zipFile));
 				
