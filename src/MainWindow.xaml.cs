@@ -195,10 +195,10 @@ namespace VALNEBEX
 			settingsWindow.ShowDialog();
 
 			// Cancelling reloads the saved file, so changes the dialog made in memory are dropped.
-			// Saving writes the file before the new language and mark are applied.
+			// Saving applies the new language and mark first, so the file keeps the chosen mark.
 			if (settingsWindow.save) {
-				Settings.serializeToXML(settings);
 				applySettings();
+				Settings.serializeToXML(settings);
 			} else {
 				Settings.deserializeFromXML(ref settings);
 			}
