@@ -37,22 +37,27 @@ namespace VALNEBEX.Forms
             // dots.
             stream = thisExe.GetManifestResourceStream("VALNEBEX.resources.Help.about.rtf");
             tr.Load(stream, DataFormats.Rtf);
+            stream.Dispose();
 
             tr = new TextRange(doc2.ContentStart, doc2.ContentEnd);
             stream = thisExe.GetManifestResourceStream("VALNEBEX.resources.Help.howUse.rtf");
             tr.Load(stream, DataFormats.Rtf);
+            stream.Dispose();
 
             tr = new TextRange(doc3.ContentStart, doc3.ContentEnd);
             stream = thisExe.GetManifestResourceStream("VALNEBEX.resources.Help.functions.rtf");
             tr.Load(stream, DataFormats.Rtf);
+            stream.Dispose();
 
             tr = new TextRange(doc4.ContentStart, doc4.ContentEnd);
             stream = thisExe.GetManifestResourceStream("VALNEBEX.resources.Help.workHist.rtf");
             tr.Load(stream, DataFormats.Rtf);
+            stream.Dispose();
 
             tr = new TextRange(doc5.ContentStart, doc5.ContentEnd);
             stream = thisExe.GetManifestResourceStream("VALNEBEX.resources.Help.connLoc.rtf");
             tr.Load(stream, DataFormats.Rtf);
+            stream.Dispose();
 
             this.KeyDown += new KeyEventHandler(HelpWindow_KeyDown);
         }
